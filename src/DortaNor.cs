@@ -20,7 +20,7 @@ namespace DortaNor
             m_isDisposed = false;
         }
 
-        private void __dtor_cELLATECDeviceUSBPORT()
+        private void OnDispose()
         {
             if (!m_isDisposed)
             {
@@ -28,7 +28,7 @@ namespace DortaNor
             }
         }
 
-        private void __finalize()
+        private void OnFinalize()
         {
         }
 
@@ -36,11 +36,11 @@ namespace DortaNor
         {
             if (disposing)
             {
-                __dtor_cELLATECDeviceUSBPORT();
+                OnDispose();
             }
             else
             {
-                __finalize();
+                OnFinalize();
             }
         }
 
@@ -80,7 +80,7 @@ namespace DortaNor
             ElatecFirmware = null;
         }
 
-        private void __dtor_cDortaNor()
+        private void OnDispose()
         {
             if (!m_isDisposed)
             {
@@ -95,7 +95,7 @@ namespace DortaNor
             }
         }
 
-        private void __finalize()
+        private void OnFinalize()
         {
         }
 
@@ -166,11 +166,11 @@ namespace DortaNor
         {
             if (disposing)
             {
-                __dtor_cDortaNor();
+                OnDispose();
             }
             else
             {
-                __finalize();
+                OnFinalize();
             }
         }
 
